@@ -200,7 +200,7 @@ namespace SOLNOMEX
                     Application.DoEvents();
                 }
                 byteToRead = P109_Connection.BytesToRead;
-                string strBuffer = P109_Connection.ReadExisting();
+                string strBuffer = (byteToRead == 0) ? "" : P109_Connection.ReadExisting();
                 progStatus = 0;
                 Application.DoEvents();
                 System.Threading.Thread.Sleep(50);
@@ -272,7 +272,7 @@ namespace SOLNOMEX
                     Application.DoEvents();
                 }
                 byteToRead = P109_Connection.BytesToRead;
-                string strBuffer = P109_Connection.ReadExisting();
+                string strBuffer = (byteToRead == 0) ? "" : P109_Connection.ReadExisting();
                 progStatus = 0;
                 Application.DoEvents();
                 System.Threading.Thread.Sleep(50);
