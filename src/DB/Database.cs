@@ -38,11 +38,9 @@ namespace DB
                 myConnection.Open();
 
                 OleDbDataReader myReader = myCommand.ExecuteReader();
-                if(myConnection !=null)
+                if(myConnection !=null && myReader.Read())
                 {
-                    // Only the first row is used. With no rows, the IsDBNull call throws, and the
-                    // exception goes to the dialog with every ref value unchanged.
-                    myReader.Read();
+                    // Only the first row is used. With no rows, every ref value stays unchanged.
                     // A NULL column leaves the caller's value for that setting as it was.
                     if (!myReader.IsDBNull(1))
                     {                        

@@ -169,7 +169,7 @@ namespace SOLNOMEX
             int byteToRead = 0;
             byte[] buffer = new byte[1024];
             ReadSetup();
-            FileStream FS;
+            FileStream FS = null;
             StreamWriter SW;
             SaveFileDialog OpenFileDialog = new SaveFileDialog();
             OpenFileDialog.InitialDirectory = (swPath == "") ? Application.StartupPath : swPath;
@@ -221,14 +221,17 @@ namespace SOLNOMEX
                         SW.Write(strBuffer);
                         SW.Close();
                         FS.Close();
-
+                        MessageBox.Show("Copy of Measuring Settings file saved in\n" + swPath, "Read of Measuring Settings file", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     }
                     catch (IOException io)
                     {
                         MessageBox.Show(io.Message + " No file created", "File Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
-
-                    MessageBox.Show("Copy of Measuring Settings file saved in\n" + swPath, "Read of Measuring Settings file", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                    finally
+                    {
+                        if (FS != null)
+                            FS.Close();
+                    }
                 }
             }
             else
@@ -241,7 +244,7 @@ namespace SOLNOMEX
             int byteToRead = 0;
             byte[] buffer = new byte[1024];
             ReadSetup();
-            FileStream FS;
+            FileStream FS = null;
             StreamWriter SW;
             SaveFileDialog OpenFileDialog = new SaveFileDialog();
             OpenFileDialog.InitialDirectory = (swPath == "") ? Application.StartupPath : swPath;
@@ -293,14 +296,17 @@ namespace SOLNOMEX
                         SW.Write(strBuffer);
                         SW.Close();
                         FS.Close();
-
+                        MessageBox.Show("Copy of MachineGuard saved in\n" + swPath, "Read of MachineGuard file", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     }
                     catch (IOException io)
                     {
                         MessageBox.Show(io.Message + " No file created", "File Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
-
-                    MessageBox.Show("Copy of MachineGuard saved in\n" + swPath, "Read of MachineGuard file", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                    finally
+                    {
+                        if (FS != null)
+                            FS.Close();
+                    }
                 }
             }
             else
@@ -316,7 +322,7 @@ namespace SOLNOMEX
             int myIndex = 0;																// Local RAM array index
             int addressPointer = 0;														// Actual pointer in RAM array
             long memoryFileSize = 0;														// Size of file
-            byte[] binMemory = new byte[100000];                            //We neveer have more than 100KBytes
+            byte[] binMemory = new byte[140000 + 1];                        //We never have more than 140000 bytes, and the 0x00 sent after them
             ReadSetup();
             FileStream FS = null;
             StreamReader SR = null;
@@ -334,7 +340,8 @@ namespace SOLNOMEX
 
                 memoryFileSize = SR.BaseStream.Length;
                 sizeOfFile = memoryFileSize;
-                SR.BaseStream.Read(binMemory, 0x00, (int)memoryFileSize);
+                SR.BaseStream.Read(binMemory, 0x00, (int)Math.Min(memoryFileSize, binMemory.Length));
+                SR.Close();
 
                 if (binMemory[0] == 'g' && binMemory[1] == 'l' && binMemory[2] == 'o' && binMemory[3] == 'b' && binMemory[4] == 'a' &&
                     binMemory[5] == 'l' && binMemory[6] == '_' && binMemory[7] == 's' && binMemory[8] == 'e' && binMemory[9] == 't' &&
@@ -419,7 +426,7 @@ namespace SOLNOMEX
             int myIndex = 0;																// Local RAM array index
             int addressPointer = 0;														// Actual pointer in RAM array
             long memoryFileSize = 0;														// Size of file
-            byte[] binMemory = new byte[100000];
+            byte[] binMemory = new byte[132000 + 1];                        //We never have more than 132000 bytes, and the 0x00 sent after them
             FileStream FS = null;
             StreamReader SR = null;
             byte[] buffer = new byte[1024];
@@ -436,7 +443,8 @@ namespace SOLNOMEX
 
                 memoryFileSize = SR.BaseStream.Length;
                 sizeOfFile = memoryFileSize;
-                SR.BaseStream.Read(binMemory, 0x00, (int)memoryFileSize);
+                SR.BaseStream.Read(binMemory, 0x00, (int)Math.Min(memoryFileSize, binMemory.Length));
+                SR.Close();
 
                 if (binMemory[0] == '[' && binMemory[1] == 'V' && binMemory[2] == 'E' && binMemory[3] == 'R' && binMemory[4] == 'S' &&
                     binMemory[5] == 'I' && binMemory[6] == 'O' && binMemory[7] == 'N' && binMemory[8] == ']' &&
@@ -600,7 +608,7 @@ namespace SOLNOMEX
             int myIndex = 0;																// Local RAM array index
             int addressPointer = 0;														// Actual pointer in RAM array
             long memoryFileSize = 0;														// Size of file
-            byte[] binMemory = new byte[800000];                            //We never have more than 800KB
+            byte[] binMemory = new byte[800000 + 1];                        //We never have more than 800KB, and the 0x00 sent after them
             FileStream FS = null;
             StreamReader SR = null;
             byte[] buffer = new byte[1024];
@@ -617,7 +625,8 @@ namespace SOLNOMEX
 
                 memoryFileSize = SR.BaseStream.Length;
                 sizeOfFile = memoryFileSize;
-                SR.BaseStream.Read(binMemory, 0x00, (int)memoryFileSize);
+                SR.BaseStream.Read(binMemory, 0x00, (int)Math.Min(memoryFileSize, binMemory.Length));
+                SR.Close();
 
                 if (binMemory[0] == 'T' && binMemory[1] == 'I' && binMemory[2] == 'P' && binMemory[3] == 'A' && memoryFileSize <= 800000)
                 {

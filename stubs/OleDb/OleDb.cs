@@ -89,7 +89,6 @@ namespace System.Data.OleDb
     public class OleDbDataReader
     {
         readonly SqliteDataReader reader;
-        bool onRow;
 
         internal OleDbDataReader(SqliteDataReader reader)
         {
@@ -98,13 +97,11 @@ namespace System.Data.OleDb
 
         public bool Read()
         {
-            return onRow = reader.Read();
+            return reader.Read();
         }
 
         public bool IsDBNull(int ordinal)
         {
-            if (!onRow)
-                throw new InvalidOperationException("No data exists for the row/column.");
             return reader.IsDBNull(ordinal);
         }
 

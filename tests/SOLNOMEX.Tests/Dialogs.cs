@@ -22,7 +22,8 @@ namespace SOLNOMEX.Tests
         }
 
         // Runs action, answering the modal dialogs it opens: each file dialog gets the next of
-        // fileNames (null cancels it), each message box OK. Returns the message boxes' texts.
+        // fileNames (null cancels it), each message box Cancel where it has one (that stops the job
+        // after an error), else OK. Returns the message boxes' texts.
         public static List<string> Answer(Action action, params string[] fileNames)
         {
             List<string> messages = new List<string>();
@@ -44,7 +45,7 @@ namespace SOLNOMEX.Tests
                         else
                         {
                             messages.Add((string)dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog));
-                            controls.OfType<Button>().First(button => button.Text == "OK").PerformClick();
+                            controls.OfType<Button>().OrderBy(button => button.Text).First(button => button.Text == "Cancel" || button.Text == "OK").PerformClick();
                         }
                     }
                 };

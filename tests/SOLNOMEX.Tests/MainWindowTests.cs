@@ -68,7 +68,7 @@ namespace SOLNOMEX.Tests
                 database.DeleteData("DELETE FROM SETTING");
                 string port = "COM9";
                 int baudrate = 1, databits = 2, stopbits = 3, r_timeout = 4, w_timeout = 5;
-                Assert.Single(Dialogs.Answer(() => database.ReadSettings(ref port, ref baudrate, ref databits, ref stopbits, ref r_timeout, ref w_timeout)));
+                Assert.Empty(Dialogs.Answer(() => database.ReadSettings(ref port, ref baudrate, ref databits, ref stopbits, ref r_timeout, ref w_timeout)));
                 Assert.Equal(("COM9", 1, 2, 3, 4, 5), (port, baudrate, databits, stopbits, r_timeout, w_timeout));
             });
         }

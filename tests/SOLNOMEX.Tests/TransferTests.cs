@@ -37,9 +37,9 @@ namespace SOLNOMEX.Tests
         }
 
         // More than one frame, with bytes that go DLE-escaped
-        static byte[] Content(string header)
+        static byte[] Content(string header, int size = 1900)
         {
-            return Encoding.ASCII.GetBytes(header + string.Concat(Enumerable.Range(0, 100).Select(line => "\r\nline " + line + "\x01\x04\x10")));
+            return Encoding.ASCII.GetBytes((header + string.Concat(Enumerable.Range(0, size / 10).Select(line => "\r\nline " + line + "\x01\x04\x10"))).Substring(0, size));
         }
 
         string Saved(string name, byte[] content)
@@ -54,13 +54,14 @@ namespace SOLNOMEX.Tests
             return string.Join("\n", Dialogs.Answer(((Button)main.Controls[button]).PerformClick, fileNames));
         }
 
+        // Each file as large as its job takes
         [Theory]
-        [InlineData("btnDSP_Program", "TIPA", "DSP.bin")]
-        [InlineData("btnMACRO_Program", "[VERSION]", "MeasuringSettings.txt")]
-        [InlineData("btnMachineGuard", "global_set", "MachineGuard.txt")]
-        public void ProgrammingLeavesTheFileInTheUnitsMemory(string button, string header, string unitMemory)
+        [InlineData("btnDSP_Program", "TIPA", "DSP.bin", 800000)]
+        [InlineData("btnMACRO_Program", "[VERSION]", "MeasuringSettings.txt", 132000)]
+        [InlineData("btnMachineGuard", "global_set", "MachineGuard.txt", 140000)]
+        public void ProgrammingLeavesTheFileInTheUnitsMemory(string button, string header, string unitMemory, int size)
         {
-            byte[] content = Content(header);
+            byte[] content = Content(header, size);
             Click(button, Saved("file", content));
             Assert.Equal(content.Concat(new byte[] { 0 }), File.ReadAllBytes(Path.Combine(memory, unitMemory)));
         }
@@ -81,11 +82,12 @@ namespace SOLNOMEX.Tests
         [InlineData("btnDSP_Program", "DSP.bin")]
         [InlineData("btnMACRO_Program", "MeasuringSettings.txt")]
         [InlineData("btnMachineGuard", "MachineGuard.txt")]
-        public void FileWithTheWrongHeaderLeavesTheMemory(string button, string unitMemory)
+        [InlineData("btnMachineGuard", "MachineGuard.txt", "global_set", 140001)]
+        public void FileWithTheWrongHeaderOrSizeLeavesTheMemory(string button, string unitMemory, string header = "header", int size = 1900)
         {
             byte[] stored = Content("stored");
             Saved(unitMemory, stored);
-            Assert.Contains("is not a", Click(button, Saved("file", Content("header"))));
+            Assert.Contains("is not a", Click(button, Saved("file", Content(header, size))));
             Assert.Equal(stored, File.ReadAllBytes(Path.Combine(memory, unitMemory)));
         }
 
