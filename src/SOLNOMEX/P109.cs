@@ -96,7 +96,7 @@ namespace SOLNOMEX
 
         }
 
-        public void UART_Bridge(ref string USB_UART, ref bool status, ref int UART_Ithem)
+        public void UART_Bridge(ref string USB_UART, ref bool status, ref int UART_Items)
         {
             try
             {
@@ -113,7 +113,7 @@ namespace SOLNOMEX
                         {
                             USB_UART = PortId;
                             status = true;
-                            UART_Ithem = UART_Ithem + 1;
+                            UART_Items = UART_Items + 1;
                         }
                     }
                 }

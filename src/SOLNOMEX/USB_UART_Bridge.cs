@@ -6,7 +6,7 @@ namespace SOLNOMEX
 {
     class USB_UART_Bridge
     {
-        public void UART_Bridge(ref string [] USB_UART, ref bool status, ref int ithems)
+        public void UART_Bridge(ref string [] USB_UART, ref bool status, ref int items)
         {
 
             try
@@ -22,9 +22,9 @@ namespace SOLNOMEX
                         string PortId = queryObj.GetPropertyValue("DeviceID").ToString();
                        if (deviceId.Contains(@"USB\VID_10C4&PID_EA60\"))
                         {
-                            USB_UART[ithems] = PortId;
+                            USB_UART[items] = PortId;
                             status = true;
-                            ithems = ithems + 1;
+                            items = items + 1;
                         }
                     }
                 }

@@ -15,9 +15,9 @@ namespace SOLNOMEX
 
             string[] USB_UART = new string[256];
             bool status = false;
-            int ithems = 0;
-            new USB_UART_Bridge().UART_Bridge(ref USB_UART, ref status, ref ithems);
-            cmbPort.Items.AddRange(USB_UART.Take(ithems).ToArray());
+            int items = 0;
+            new USB_UART_Bridge().UART_Bridge(ref USB_UART, ref status, ref items);
+            cmbPort.Items.AddRange(USB_UART.Take(items).ToArray());
             if (status)
             {
                 string port = "";
