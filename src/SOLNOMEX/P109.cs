@@ -171,14 +171,14 @@ namespace SOLNOMEX
             ReadSetup();
             FileStream FS = null;
             StreamWriter SW;
-            SaveFileDialog OpenFileDialog = new SaveFileDialog();
-            OpenFileDialog.InitialDirectory = (swPath == "") ? Application.StartupPath : swPath;
-            OpenFileDialog.Filter = "Measuring Settings file (*.txt)|*.txt|All files (*.*)|*.* ";
-            OpenFileDialog.FileName = "Measuring Settings file.bak";
+            SaveFileDialog SaveFileDialog = new SaveFileDialog();
+            SaveFileDialog.InitialDirectory = (swPath == "") ? Application.StartupPath : swPath;
+            SaveFileDialog.Filter = "Measuring Settings file (*.txt)|*.txt|All files (*.*)|*.* ";
+            SaveFileDialog.FileName = "Measuring Settings file.bak";
 
-            if (OpenFileDialog.ShowDialog() != DialogResult.Cancel)
+            if (SaveFileDialog.ShowDialog() != DialogResult.Cancel)
             {
-                swPath = OpenFileDialog.FileName;
+                swPath = SaveFileDialog.FileName;
                 OpenPort();
 
                 if (!P109_Connection.IsOpen)
@@ -246,14 +246,14 @@ namespace SOLNOMEX
             ReadSetup();
             FileStream FS = null;
             StreamWriter SW;
-            SaveFileDialog OpenFileDialog = new SaveFileDialog();
-            OpenFileDialog.InitialDirectory = (swPath == "") ? Application.StartupPath : swPath;
-            OpenFileDialog.Filter = "MachineGuard file (*.txt)|*.txt|All files (*.*)|*.* ";
-            OpenFileDialog.FileName = "MachineGuard.bak";
+            SaveFileDialog SaveFileDialog = new SaveFileDialog();
+            SaveFileDialog.InitialDirectory = (swPath == "") ? Application.StartupPath : swPath;
+            SaveFileDialog.Filter = "MachineGuard file (*.txt)|*.txt|All files (*.*)|*.* ";
+            SaveFileDialog.FileName = "MachineGuard.bak";
 
-            if (OpenFileDialog.ShowDialog() != DialogResult.Cancel)
+            if (SaveFileDialog.ShowDialog() != DialogResult.Cancel)
             {
-                swPath = OpenFileDialog.FileName;
+                swPath = SaveFileDialog.FileName;
                 OpenPort();
 
                 if (!P109_Connection.IsOpen)
