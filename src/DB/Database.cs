@@ -44,7 +44,7 @@ namespace DB
                     // A NULL column leaves the caller's value for that setting as it was.
                     if (!myReader.IsDBNull(1))
                     {                        
-                        port = myReader.GetString(1).ToString();
+                        port = myReader.GetString(1);
                     }
                     if (!myReader.IsDBNull(2))
                     {                        

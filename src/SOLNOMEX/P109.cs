@@ -107,7 +107,6 @@ namespace SOLNOMEX
                     if (queryObj["Caption"].ToString().Contains("(COM"))
                     {
                         string deviceId = queryObj.GetPropertyValue("PnPDeviceID").ToString();
-                        string myMessage = queryObj.GetPropertyValue("Name").ToString();
                         string PortId = queryObj.GetPropertyValue("DeviceID").ToString();
                         if (deviceId.Contains(@"USB\VID_10C4&PID_EA60\"))
                         {
