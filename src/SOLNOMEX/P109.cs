@@ -183,11 +183,11 @@ namespace SOLNOMEX
                 if (!P109_Connection.IsOpen)
                     P109_Connection.Open();
 
-                buffer[0] = 0x01;
+                buffer[0] = SOH;
                 buffer[1] = 0x13;
-                buffer[2] = 0x04;
+                buffer[2] = EOT;
                 buffer[3] = 0x00;
-                buffer[4] = 0x04;
+                buffer[4] = EOT;
 
                 P109_Connection.Write(buffer, 0, 6);
                 //fill sizeOfFile with some arbitrary number to activate progress bar
@@ -258,11 +258,11 @@ namespace SOLNOMEX
                 if (!P109_Connection.IsOpen)
                     P109_Connection.Open();
 
-                buffer[0] = 0x01;
+                buffer[0] = SOH;
                 buffer[1] = 0x43;
-                buffer[2] = 0x04;
+                buffer[2] = EOT;
                 buffer[3] = 0x00;
-                buffer[4] = 0x04;
+                buffer[4] = EOT;
 
                 P109_Connection.Write(buffer, 0, 6);
                 //fill sizeOfFile with some arbitrary number to activate progress bar
@@ -362,7 +362,7 @@ namespace SOLNOMEX
                                 try // send buffer
                                 {
                                     buffer[0x00] = SOH;
-                                    buffer[0x01] = (byte)'B';
+                                    buffer[0x01] = 0x42;
                                     buffer[0x02] = 0xFF;
                                     myIndex = 0x03;
                                     while (myIndex < BUFFER_SIZE && addressPointer <= memoryFileSize)
